@@ -218,9 +218,9 @@ namespace NexAuto.Setup
             using (var zip = new ZipArchive(stream, ZipArchiveMode.Read))
             {
                 int i = 0, total = zip.Entries.Count;
-                // The trailing backslash keeps a sibling such as "C:\App2" from passing the prefix
+                // The trailing separator keeps a sibling such as "C:\App2" from passing the prefix
                 // test meant for "C:\App".
-                var root = Path.GetFullPath(dir).TrimEnd('\\') + '\\';
+                var root = Path.GetFullPath(dir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 foreach (var entry in zip.Entries)
                 {
                     // Slashes are normalised so that the directory test below and Path.Combine

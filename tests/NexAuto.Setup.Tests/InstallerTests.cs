@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Threading;
 using Microsoft.Win32;
 using Xunit;
@@ -39,6 +41,28 @@ namespace NexAuto.Setup.Tests
                 Assert.True(p.WaitForExit(30000));
                 Assert.Equal(0, p.ExitCode);
             }
+        }
+
+        [Fact]
+        public void InstallUnpacksThePayload()
+        {
+            var dir = NewFolder("Install", "libvosk.dll");
+            var progress = new List<double>();
+            try
+            {
+                Installer.Install(dir, false, (text, fraction) => progress.Add(fraction));
+            }
+            catch (NotImplementedException)
+            {
+                // Mono has no COM, so the shortcut step after unpacking stops here; on Windows it
+                // goes on. The shortcuts and registry entry are therefore not checked.
+            }
+            Assert.True(File.Exists(Path.Combine(dir, Installer.ExeName)));
+            Assert.True(File.Exists(Path.Combine(dir, Installer.UninstallerName)));
+            Assert.False(File.Exists(Path.Combine(dir, "libvosk.dll")));
+            Assert.Equal(0.60, progress[0]);
+            Assert.Equal(progress.OrderBy(f => f), progress);
+            Assert.True(progress.Last() > 0.65);
         }
 
         [Fact]
@@ -80,6 +104,28 @@ namespace NexAuto.Setup.Tests
             }
             Assert.True(File.Exists(Path.Combine(foreign, "notes.txt")));
             Assert.True(File.Exists(Path.Combine(system, Installer.ExeName)));
+        }
+
+        [Fact]
+        public void NormalizeTargetAddsAFolderOnlyWhereNeeded()
+        {
+            var own = NewFolder("Own", Installer.ExeName);
+            var foreign = NewFolder("Other", "notes.txt");
+            var fresh = Path.Combine(Root, "New");
+            Assert.Equal(Path.Combine(ProgramFiles, Installer.AppName), Installer.NormalizeTarget(ProgramFiles));
+            Assert.Equal(Path.Combine(foreign, Installer.AppName), Installer.NormalizeTarget(foreign));
+            Assert.Equal(own, Installer.NormalizeTarget(own));
+            Assert.Equal(fresh, Installer.NormalizeTarget(fresh));
+        }
+
+        [Theory]
+        [InlineData("1.0.0", "1.2.0", -1)]
+        [InlineData("1.2.0", "1.2.0", 0)]
+        [InlineData("1.2", "abc", 1)]
+        [InlineData("abc", "1.2", 0)]
+        public void CompareVersionsTreatsUnparsableStrings(string a, string b, int expected)
+        {
+            Assert.Equal(expected, Installer.CompareVersions(a, b));
         }
     }
 }
