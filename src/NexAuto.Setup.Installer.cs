@@ -406,25 +406,33 @@ namespace NexAuto.Setup
             {
                 try { if (File.Exists(lnk)) File.Delete(lnk); } catch { }
             }
+            // Read before the key is deleted: Cleanup runs later and gets this folder from the
+            // command line, so a registered folder is still recognised as an install.
+            var registered = InstalledDir();
             // The false argument makes a missing key a no-op rather than an error.
             try { Hive.DeleteSubKeyTree(UninstallKey, false); } catch { }
-            try
+            // Автозапуск и задача планировщика не перенаправляются в тестовый корень — в
+            // тестовом прогоне это настоящие записи пользователя, их не трогаем.
+            if (TestRoot == null)
             {
-                using (var run = Registry.CurrentUser.OpenSubKey(RunKey, true))
-                    if (run != null) run.DeleteValue(FolderName, false);
-            }
-            catch { }
-            try
-            {
-                // Removes the scheduled task named NexAuto, waiting up to 10 seconds; a missing
-                // task or schtasks failure is ignored.
-                var psi = new ProcessStartInfo("schtasks.exe", "/Delete /TN \"NexAuto\" /F")
+                try
                 {
-                    UseShellExecute = false, CreateNoWindow = true
-                };
-                using (var p = Process.Start(psi)) { if (p != null) p.WaitForExit(10000); }
+                    using (var run = Registry.CurrentUser.OpenSubKey(RunKey, true))
+                        if (run != null) run.DeleteValue(FolderName, false);
+                }
+                catch { }
+                try
+                {
+                    // Removes the scheduled task named NexAuto, waiting up to 10 seconds; a missing
+                    // task or schtasks failure is ignored.
+                    var psi = new ProcessStartInfo("schtasks.exe", "/Delete /TN \"NexAuto\" /F")
+                    {
+                        UseShellExecute = false, CreateNoWindow = true
+                    };
+                    using (var p = Process.Start(psi)) { if (p != null) p.WaitForExit(10000); }
+                }
+                catch { }
             }
-            catch { }
             // User data in DataDir is removed only on request; otherwise it outlives the
             // uninstall.
             if (purgeData)
@@ -442,7 +450,7 @@ namespace NexAuto.Setup
             // not turn into an escaped quote on the command line. Cleanup also compares this
             // string with trimmed paths.
             Process.Start(new ProcessStartInfo(temp,
-                $"/cleanup \"{dir.TrimEnd('\\')}\" {Process.GetCurrentProcess().Id}")
+                $"/cleanup \"{dir.TrimEnd('\\')}\" {Process.GetCurrentProcess().Id} \"{registered?.TrimEnd('\\')}\"")
             {
                 UseShellExecute = false, CreateNoWindow = true,
                 WorkingDirectory = Path.GetTempPath()
@@ -509,7 +517,7 @@ namespace NexAuto.Setup
         /// потом стираем папку. Заблокированное помечается на удаление при следующей перезагрузке.
         /// Сам себя удаляет из временной папки, не оставляя мусора.
         /// </summary>
-        public static void Cleanup(string dir, int parentPid)
+        public static void Cleanup(string dir, int parentPid, string registeredDir)
         {
             try
             {
@@ -521,8 +529,8 @@ namespace NexAuto.Setup
             catch { }
 
             // Удаляем только то, что похоже на нашу установку (наши файлы, папка по умолчанию
-            // или папка из реестра). Никогда — системные.
-            var known = new[] { DefaultDir, InstalledDir() }
+            // или папка из реестра, прочитанная Uninstall до удаления ключа). Никогда — системные.
+            var known = new[] { DefaultDir, registeredDir }
                 .Where(d => !string.IsNullOrEmpty(d));
             // The folder counts as an install if it holds either executable or matches the default
             // or registered folder. The comparison works because Uninstall passed dir with its

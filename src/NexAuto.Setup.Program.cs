@@ -15,10 +15,11 @@ namespace NexAuto.Setup
         [STAThread]
         static void Main(string[] args)
         {
-            // /cleanup <dir> <pid> — the form in which Installer.Uninstall starts the temporary copy.
+            // /cleanup <dir> <pid> <registered dir> — the form in which Installer.Uninstall starts
+            // the temporary copy; the registered folder is empty when there was no uninstall entry.
             if (args.Length >= 3 && args[0] == "/cleanup")
             {
-                Installer.Cleanup(args[1], int.Parse(args[2]));
+                Installer.Cleanup(args[1], int.Parse(args[2]), args.Length > 3 ? args[3] : null);
                 return;
             }
             bool quiet = args.Contains("/quiet");
