@@ -366,12 +366,12 @@ namespace NexAuto.Setup
                 sc.IconLocation = target + ",0";
                 sc.Description = "Перевод текста на экране";
                 sc.Save();
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(sc);
+                Marshal.FinalReleaseComObject(sc);
             }
             finally
             {
                 // FinalReleaseComObject заставляет CLR немедленно освободить COM-ссылку.
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(shell);
+                Marshal.FinalReleaseComObject(shell);
             }
         }
 
